@@ -6,7 +6,7 @@ using System.Threading;
 namespace Cytera.Manimal.Steamboat
 {
     /// <summary>
-    /// IPatchLoader implementation.
+    /// <see cref="PatchLoader" /> that downloads patch files using HTTP calls.
     /// </summary>
     public sealed class HttpPatchLoader : PatchLoader
     {
